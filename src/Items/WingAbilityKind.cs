@@ -1,0 +1,21 @@
+namespace WingsOfTheForgottenGods.Items
+{
+    /// <summary>
+    /// Decides which ability code handles a pair of wings.
+    /// </summary>
+    internal enum WingAbilityKind
+    {
+        Hraesvelgr,
+        Tyr,
+        Nidhogg
+    }
+
+    /// <summary>
+    /// The station where a pair of wings is crafted.
+    /// </summary>
+    internal enum WingCraftingStation
+    {
+        Workbench,
+        Forge
+    }
+}
