@@ -72,7 +72,7 @@ internal sealed class WingsCommand : global::Jotunn.Entities.ConsoleCommand
             return;
         }
 
-        // Spawn and equip share one path; only equipNow differs.
-        WingCommandActions.Spawn(definition, equipNow: action == "equip", Name, context);
+        // Spawn and equip share one path; only equip differs.
+        WingCommandActions.Spawn(definition, equip: action == "equip", Name, context);
     }
 }

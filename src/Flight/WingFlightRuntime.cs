@@ -179,9 +179,9 @@ namespace WingsOfTheForgottenGods.Flight
             // received over the network.
             WingDefinition definition = player == _owner ? _definition : null;
             if (definition == null)
-                for (int i = 0; i < WingCatalog.All.Length; i++)
-                    if (WingCatalog.All[i].AbilityKind == abilityKind && WingNetworkState.HasEquipped(player, WingCatalog.All[i]))
-                    { definition = WingCatalog.All[i]; break; }
+                foreach (WingDefinition candidate in WingCatalog.All)
+                    if (candidate.AbilityKind == abilityKind && WingNetworkState.HasEquipped(player, candidate))
+                    { definition = candidate; break; }
             return definition != null && definition.AbilityKind == abilityKind;
         }
 

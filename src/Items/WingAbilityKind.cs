@@ -7,7 +7,8 @@ namespace WingsOfTheForgottenGods.Items
     {
         Hraesvelgr,
         Tyr,
-        Nidhogg
+        Nidhogg,
+        CrimsonTar
     }
 
     /// <summary>
