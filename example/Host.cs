@@ -132,7 +132,7 @@ namespace WingsOfTheForgottenGods.Example
 
         /// <summary>
         /// A fresh local player at the origin, with a humanoid body for the wing visuals, and no
-        /// creatures, water or tar around. Tests start each case from here.
+        /// creatures, water, tar or wind around, in English. Tests start each case from here.
         /// </summary>
         public void NewPlayer()
         {
@@ -142,6 +142,8 @@ namespace WingsOfTheForgottenGods.Example
             foreach (Character creature in Creatures) if (creature != null) Object.DestroyImmediate(creature.gameObject);
             Creatures.Clear();
             Character.s_waterSurface = -10000f;
+            EnvMan.instance.SetWind(0f, 0f);
+            global::Localization.instance.SetLanguage("English");
             GameObject body = new GameObject("Player");
             body.AddComponent<ZNetView>();
             body.AddComponent<Rigidbody>().mass = 10f;

@@ -45,8 +45,8 @@ namespace Jotunn.Managers
             string key = Key(word);
             string language = global::Localization.instance != null ? global::Localization.instance.GetSelectedLanguage() : null;
             if (_localization.TryTranslate(language, key, out string text) || _localization.TryTranslate("English", key, out text)) return text;
-            // Valheim's Localize gives back the token itself for a word it does not know.
-            return global::Localization.instance != null ? global::Localization.instance.Localize("$" + key) : word;
+            // Valheim's Localize gives back the word itself when it does not know it.
+            return global::Localization.instance != null ? global::Localization.instance.Localize(word) : word;
         }
 
         // Tokens are kept without their leading '$', so "$key" and "key" name the same text.
