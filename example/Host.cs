@@ -22,7 +22,6 @@ namespace WingsOfTheForgottenGods.Example
         private readonly GameObject _prefabRoot;
         private Terminal _terminal;
         private Player _remote;
-        private GameObject _corpse;
 
         public BaseUnityPlugin Plugin { get; }
         public Player Player { get; private set; }
@@ -76,6 +75,9 @@ namespace WingsOfTheForgottenGods.Example
             bow.m_attack.m_bowDraw = true;
             bow.m_attack.m_drawDurationMin = 1f;
             bow.m_damages.m_pierce = 32f;
+            // The bow shoots the bolt's projectile (the game takes it from the ammo).
+            bow.m_attack.m_attackProjectile = projectile;
+            bow.m_attack.m_projectileVel = 60f;
 
             foreach (string name in new[] { "Tared", "Immobilized" })
             {
@@ -138,7 +140,7 @@ namespace WingsOfTheForgottenGods.Example
         {
             if (Player != null) Object.DestroyImmediate(Player.gameObject);
             if (_remote != null) Object.DestroyImmediate(_remote.gameObject);
-            if (_corpse != null) Object.DestroyImmediate(_corpse);
+            for (Ragdoll corpse; (corpse = Object.FindObjectOfType<Ragdoll>()) != null;) Object.DestroyImmediate(corpse.gameObject);
             foreach (Character creature in Creatures) if (creature != null) Object.DestroyImmediate(creature.gameObject);
             Creatures.Clear();
             Character.s_waterSurface = -10000f;
@@ -249,6 +251,9 @@ namespace WingsOfTheForgottenGods.Example
                 case "die":
                     Player.SetHealth(0f);
                     break;
+                case "teleport":
+                    Player.TeleportTo(new Vector3(float.Parse(words[1], Invariant), float.Parse(words[2], Invariant), float.Parse(words[3], Invariant)), Player.transform.rotation, true);
+                    break;
                 default:
                     _terminal.TryRunCommand(line.Trim());
                     break;
@@ -305,6 +310,7 @@ namespace WingsOfTheForgottenGods.Example
         {
             ItemDrop.ItemData wings = Player.GetInventory().GetEquippedItems().FirstOrDefault(item => item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Shoulder);
             if (wings == null) { Console.WriteLine("no wings equipped"); return; }
+            if (wings.m_quality >= wings.m_shared.m_maxQuality) { Console.WriteLine("the wings are at their highest quality"); return; }
             // As at a crafting station: the item leaves the body, gains a level and is worn again.
             Player.UnequipItem(wings);
             wings.m_quality++;
@@ -334,13 +340,13 @@ namespace WingsOfTheForgottenGods.Example
             {
                 if (creature == null) continue;
                 Character target = creature.GetComponent<BaseAI>()?.GetTargetCreature();
-                Console.WriteLine(string.Format(Invariant, "creature {0} health {1:0.##}/{2:0.##} position {3} effects [{4}] target {5}",
+                Console.WriteLine(string.Format(Invariant, "creature {0} health {1:0.##}/{2:0.##} position {3} effects [{4}] target {5}{6}",
                     creature.m_name, creature.GetHealth(), creature.GetMaxHealth(), creature.transform.position,
-                    string.Join(", ", creature.GetSEMan().GetStatusEffects().Select(effect => effect.name)), target != null ? target.m_name : "none"));
+                    string.Join(", ", creature.GetSEMan().GetStatusEffects().Select(effect => effect.name)), target != null ? target.name : "none", creature.IsStaggering() ? " staggered" : ""));
             }
             if (_remote != null) Wings("remote", _remote.gameObject);
             Ragdoll corpse = Object.FindObjectOfType<Ragdoll>();
-            if (corpse != null) { _corpse = corpse.gameObject; Wings("ragdoll", _corpse); }
+            if (corpse != null) Wings("ragdoll", corpse.gameObject);
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace BepInEx.Configuration
         internal ConfigEntryBase(string section, string key, ConfigDescription description) { Section = section; Key = key; Description = description; }
         internal string Section { get; }
         internal string Key { get; }
-        internal ConfigDescription Description { get; }
+        public ConfigDescription Description { get; }
         internal abstract string SerializedValue { get; }
     }
 
@@ -124,7 +124,7 @@ namespace BepInEx.Configuration
             Tags = tags ?? Array.Empty<object>();
         }
 
-        internal string Description { get; }
+        public string Description { get; }
         // Read by the configuration manager (e.g. ConfigurationManagerAttributes); kept as given.
         public object[] Tags { get; }
     }

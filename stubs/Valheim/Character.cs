@@ -27,7 +27,7 @@ public partial class Character : MonoBehaviour
     public float m_swimSpeed = 2f;
     public float m_turnSpeed = 300f;
     public float m_jumpForce = 8f;
-    public float m_swimDepth = 1.5f; // feet this deep under the surface swim; a swimmer floats at this depth
+    public float m_swimDepth = 1f; // a swimmer floats with its feet this deep under the surface
     public GameObject m_visual;
     public Transform m_eye;
 
@@ -94,8 +94,8 @@ public partial class Character : MonoBehaviour
     public bool InWater() => m_waterLevel > transform.position.y;
     public bool InTar() => m_tarLevel > transform.position.y;
     public bool InLiquid() => InWater() || InTar();
-    // 5 cm of slack, so a body floating at its swim depth stays afloat.
-    public bool IsSwimming() => m_waterLevel - transform.position.y > m_swimDepth - 0.05f;
+    // A body swims from 0.3 m shallower than its floating depth: it leaves the water only once it has risen that much.
+    public bool IsSwimming() => m_waterLevel - transform.position.y > m_swimDepth - 0.3f;
     public bool IsOnGround() => m_groundContact;
 
     // Stand-in only: the character steps into tar whose surface lies a metre above the water (or the ground).
@@ -166,6 +166,7 @@ public partial class Character : MonoBehaviour
     }
 
     public bool CanMove() => !m_dead && m_staggerTimer <= 0f;
+    public bool IsStaggering() => m_staggerTimer > 0f;
 
     // Stand-in only: the physics step the host calls once a frame for every character (as the game's FixedUpdate).
     // Only the owner of a networked character simulates it.
@@ -309,7 +310,7 @@ public partial class Character : MonoBehaviour
         Damage(hit);
     }
 
-    // A ragdoll (with a network view) takes the body's place and the character is removed.
+    // A ragdoll (with a network view) takes the body's place and its visual (the bones), and the character is removed.
     private void OnDeath()
     {
         m_dead = true;
@@ -317,13 +318,14 @@ public partial class Character : MonoBehaviour
         var corpse = new GameObject(Utils.GetPrefabName(gameObject) + "_ragdoll");
         corpse.transform.position = transform.position;
         corpse.transform.rotation = transform.rotation;
+        if (m_visual != null) m_visual.transform.SetParent(corpse.transform, true);
         corpse.AddComponent<ZNetView>();
         Ragdoll ragdoll = corpse.AddComponent<Ragdoll>();
         OnRagdollCreated(ragdoll);
         Destroy(gameObject);
     }
 
-    // The game dresses the ragdoll like the character here; the stand-in's ragdoll has no looks to take.
+    // The game dresses the ragdoll like the character here; the stand-in's corpse already has the body's visual.
     public void OnRagdollCreated(Ragdoll ragdoll)
     {
     }

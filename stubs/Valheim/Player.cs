@@ -20,6 +20,7 @@ public partial class Player : Humanoid
     private float m_maxStamina;
     private float m_maxEitr;
     private float m_staminaRegenTimer;
+    private float m_teleportTimer;
     private bool m_attack;
     private bool m_secondaryAttack;
     private readonly HashSet<string> m_knownRecipes = new HashSet<string>();
@@ -101,6 +102,7 @@ public partial class Player : Humanoid
             m_stamina = Mathf.Min(m_maxStamina, m_stamina + regen * dt);
         }
         if (m_minorActionTimer > 0f) m_minorActionTimer -= dt;
+        if (m_teleportTimer > 0f) m_teleportTimer -= dt;
         UpdateAttack(dt);
         PlayerAttackInput(dt);
     }
@@ -135,7 +137,16 @@ public partial class Player : Humanoid
     // Equipping or unequipping is a minor action.
     public bool InMinorAction() => m_minorActionTimer > 0f;
 
-    public bool IsTeleporting() => false;
+    // The body is put there at once; the teleport then lasts a second (the game loads the place meanwhile).
+    public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
+    {
+        transform.position = pos;
+        transform.rotation = rot;
+        m_teleportTimer = 1f;
+        return true;
+    }
+
+    public bool IsTeleporting() => m_teleportTimer > 0f;
     public bool IsAttached() => false;
     public bool IsAttachedToShip() => false;
     public bool InPlaceMode() => false;
