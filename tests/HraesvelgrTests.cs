@@ -50,7 +50,7 @@ namespace WingsOfTheForgottenGods.Tests
             }
             finally
             {
-                _host.Run("wfg.cooldown on");
+                _host.Run("wfg.cooldown on", "hold 0.02");
             }
         }
 

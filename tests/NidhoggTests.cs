@@ -31,6 +31,7 @@ namespace WingsOfTheForgottenGods.Tests
             Character greyling = Creature("Greyling"), troll = Creature("Troll"), blob = Creature("BlobTar"), wolf = Creature("Wolf");
             Assert.True(Bound(greyling) && Bound(troll) && Bound(blob));
             Assert.False(Bound(wolf) || Bound(Me));
+            Assert.True(troll.IsStaggering() && !wolf.IsStaggering());
 
             // One drain tick: 12 × 1.1 from each of the three, 35% of it back to the caster.
             _host.Run("hold 1");
@@ -55,7 +56,7 @@ namespace WingsOfTheForgottenGods.Tests
         }
 
         [Fact]
-        public void RefusedOrCancelledCastsCostNothingOrBindNothing()
+        public void RefusedCastsCostNothingAndCancelledOnesBindNothing()
         {
             _host.Run("wfg.wings equip nidhogg", "spawn Greyling 5", "hold 0.1");
             string airborne = _host.Run("hold 0.3 Jump", "hold 0.02 SecondaryAttack");
@@ -75,11 +76,12 @@ namespace WingsOfTheForgottenGods.Tests
             Assert.DoesNotContain("[Center]", _host.Run("hold 0.1", "hold 0.1 SecondaryAttack"));
             Assert.Equal(0.5f, Me.GetHealth(), 3);
 
-            // Death before the impact (1.12 s) cancels the cast: nothing is bound.
+            // A teleport before the impact (1.12 s) cancels the cast: nothing is bound; cost and cooldown stay.
             Character greyling = Creature("Greyling");
-            _host.Run("hold 0.5", "die", "hold 1.5");
+            _host.Run("hold 0.5", "teleport 0 0 0", "hold 1.5");
             Assert.False(Bound(greyling));
-            Assert.Equal(20f, greyling.GetHealth());
+            Assert.Equal(0.5f, Me.GetHealth(), 3);
+            Assert.Equal("1:28", IconText());
         }
 
         [Fact]
@@ -122,9 +124,9 @@ namespace WingsOfTheForgottenGods.Tests
         [Fact]
         public void MeleeHitsHealTheWearerOnceASecondAndOtherHitsDoNot()
         {
-            _host.Run("wfg.wings equip nidhogg", "give BowFineWood", "spawn Greyling 1", "spawn Wolf 1.5", "hold 0.1");
+            _host.Run("wfg.wings equip nidhogg", "give BowFineWood", "spawn Greyling 1", "spawn Wolf 1.5", "hold 1.1");
             Me.SetHealth(10f);
-            // One unarmed swing hits both for 5: one heal of 5% × 1.1.
+            // After the equip's minor action, one unarmed swing hits both for 5: one heal of 5% × 1.1.
             _host.Run("hold 0.1 Attack");
             Assert.Equal(15f, Creature("Greyling").GetHealth());
             Assert.Equal(75f, Creature("Wolf").GetHealth());
