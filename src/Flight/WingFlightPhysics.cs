@@ -141,11 +141,12 @@ namespace WingsOfTheForgottenGods.Flight
             if (step >= angle - 0.0001f) return to * speed;
 
             // Rotate about the shortest-route plane; when the vectors are parallel or opposite,
-            // fall back to another axis derived from the current vector.
+            // fall back to another axis derived from the current vector: up made square to it, so
+            // a level heading turns within the horizontal plane.
             Vector3 axis = Vector3.Cross(from, to);
             if (axis.sqrMagnitude < 0.000001f)
             {
-                axis = Vector3.Cross(from, Vector3.up);
+                axis = Vector3.ProjectOnPlane(Vector3.up, from);
                 if (axis.sqrMagnitude < 0.000001f) axis = Vector3.Cross(from, Vector3.right);
             }
             axis.Normalize();

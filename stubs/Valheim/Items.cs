@@ -19,7 +19,6 @@ public partial class ItemDrop : MonoBehaviour
         public int m_quality = 1;
         public int m_variant;
         public int m_worldLevel;
-        public float m_durability = 100f;
         public bool m_equipped;
         public GameObject m_dropPrefab;
 
@@ -36,7 +35,6 @@ public partial class ItemDrop : MonoBehaviour
             public ItemType m_itemType = ItemType.Material;
             public ItemType m_attachOverride;
             public float m_weight = 1f;
-            public int m_maxStackSize = 1;
             public int m_maxQuality = 1;
             public float m_armor;
             public float m_armorPerLevel;
@@ -76,7 +74,6 @@ public partial class Inventory
         return true;
     }
 
-    public bool RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.FindAll(item => item.m_equipped);
 
