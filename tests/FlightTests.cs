@@ -174,11 +174,12 @@ namespace WingsOfTheForgottenGods.Tests
             Assert.Equal(50f, p.GetStamina());
             stamina.Tick(p, S.Climb, 0.02f);
             Assert.Equal(50f - 2.7f, p.GetStamina(), 3);
-            // A switch adds nothing for its own frame.
+            // A switch restarts the Climb count left at 0.7 s and adds nothing for its own frame.
+            stamina.Tick(p, S.Climb, 0.69f);
             stamina.Tick(p, S.Flight, 0.5f);
-            stamina.Tick(p, S.Flight, 0.98f, true);
+            stamina.Tick(p, S.Flight, 0.5f, true);
             Assert.Equal(50f - 2.7f, p.GetStamina(), 3);
-            stamina.Tick(p, S.Flight, 0.02f, true);
+            stamina.Tick(p, S.Flight, 0.5f, true);
             Assert.Equal(50f - 5.4f, p.GetStamina(), 3);
             // A mode that does not drain clears the count.
             stamina.Tick(p, S.Glide, 0.9f);

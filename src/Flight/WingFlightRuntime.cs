@@ -300,7 +300,7 @@ namespace WingsOfTheForgottenGods.Flight
 
             // Switching drain mode restarts the count without adding this frame's time, so the
             // first charge in a new mode comes one full second after the switch.
-            if (_mode != drainMode) _mode = drainMode;
+            if (_mode != drainMode) { _mode = drainMode; _tickTimer = 0f; }
             else _tickTimer += dt;
 
             // Stamina is charged in whole-second steps rather than per frame. For example, with 60
