@@ -81,6 +81,27 @@ namespace WingsOfTheForgottenGods.Tests
         }
 
         [Fact]
+        public void FeatherTipsBendTheAnimatorsFreshPoseAndNeverPileUp()
+        {
+            GameObject wings = new GameObject("wings");
+            Transform tip = new GameObject("bone_left_tip").transform;
+            tip.SetParent(wings.transform, false);
+            // A fast fall: the airflow pitches the tip by about the whole feather softness.
+            Rigidbody body = wings.AddComponent<Rigidbody>();
+            body.linearVelocity = new Vector3(0f, -100f, 0f);
+            wings.AddComponent<WingSecondaryMotion>().Initialize(wings.transform, body, null);
+            // Left alone, the tip carries one bend, not one a frame.
+            _host.Run("hold 1");
+            float bend = Quaternion.Angle(Quaternion.identity, tip.localRotation);
+            Assert.InRange(bend, 3f, 6f);
+            // A clip that writes the tip each frame gets the whole bend on its fresh pose.
+            tip.localRotation = Quaternion.identity;
+            _host.Run("hold 0.02");
+            Assert.InRange(Quaternion.Angle(Quaternion.identity, tip.localRotation), bend - 0.5f, bend + 0.5f);
+            Object.Destroy(wings);
+        }
+
+        [Fact]
         public void FlagsAndAttitudePackIntoOneIntEachAndChangesAloneAreWritten()
         {
             Player player = _host.Host.Player;

@@ -112,6 +112,8 @@ namespace WingsOfTheForgottenGods.Tests
                     // Every placeholder of the tooltips has its value: none throws.
                     foreach (WingDefinition wing in WingCatalog.All) Assert.NotEmpty(WingTooltipFormatter.Format(wing, 4));
                 }
+                // The older crimson_tar keys read the tar wings' own strings, not the nidhogg ones.
+                Assert.Equal("Crimson Tar Wings", WingLocalization.For("English")["item_crimson_tar_wings"]);
             }
             finally { global::Localization.instance.SetLanguage("English"); }
         }

@@ -176,7 +176,7 @@ namespace WingsOfTheForgottenGods.Flight
                         // without draining anything this frame.
                         _stamina.Tick(player, WingFlightState.Takeoff, 0f, false);
                     }
-                    else if (!inLiquid && WingInput.JumpPressed) { _wingsDeployed = true; ChangeState(WingFlightState.Glide, visual); }
+                    else if (!inLiquid && WingInput.Owner == player && WingInput.JumpPressed) { _wingsDeployed = true; ChangeState(WingFlightState.Glide, visual); }
                     else if (!inLiquid && _fallingTime >= Mathf.Max(0f, WingConfig.GlideDelaySeconds.Value)) { _wingsDeployed = true; ChangeState(WingFlightState.Glide, visual); }
                     else if (inLiquid) { _takeoffUsed = false; _waterLaunch = false; ChangeState(WingFlightState.Grounded, visual); }
                     else ChangeState(WingFlightState.Airborne, visual);

@@ -420,9 +420,9 @@ namespace WingsOfTheForgottenGods.Localization
             // IndexOutOfRangeException while the dictionary is being built.
             string[] x = WingIdentityLocalization.For(language);
 
-            // Both the nidhogg and crimson_tar item and status keys read the same slots 4 to 7 of
-            // x, so these two key groups always show identical text. The tyr keys read slots 0 to
-            // 3 of x. Only the hraesvelgr keys read from this file's own table t.
+            // The nidhogg keys read slots 4 to 7 of x and the tyr keys slots 0 to 3 of x. The
+            // hraesvelgr keys read slots 0 to 3 of this file's own table t, the crimson_tar keys
+            // its slots 4 to 7.
             Dictionary<string, string> y = new Dictionary<string, string>
             {
                 ["item_hraesvelgr_wings"] = t[0],
@@ -441,11 +441,11 @@ namespace WingsOfTheForgottenGods.Localization
                 ["se_nidhogg_bound_desc"] = x[8],
                 ["msg_nidhogg_requires_ground"] = x[9],
                 ["msg_nidhogg_requires_health"] = x[10],
-                ["item_crimson_tar_wings"] = x[4],
-                ["item_crimson_tar_wings_desc"] = x[5],
+                ["item_crimson_tar_wings"] = t[4],
+                ["item_crimson_tar_wings_desc"] = t[5],
 
-                ["se_crimson_tar_wings"] = x[6],
-                ["se_crimson_tar_wings_desc"] = Lines(x[7]),
+                ["se_crimson_tar_wings"] = t[6],
+                ["se_crimson_tar_wings_desc"] = Lines(t[7]),
 
                 ["item_tyr_wings"] = x[0],
                 ["item_tyr_wings_desc"] = x[1],

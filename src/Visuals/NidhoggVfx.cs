@@ -284,6 +284,12 @@ namespace WingsOfTheForgottenGods.Visuals
             // Zeroing the duration stops LateUpdate from updating paths that were just cleared.
             _duration = 0f;
         }
+
+        private void OnDestroy()
+        {
+            // A cast cut short by destroy frees its material here.
+            if (_material != null) Destroy(_material);
+        }
     }
 
     internal sealed class NidhoggCastConduitVfx : MonoBehaviour

@@ -14,6 +14,7 @@ namespace WingsOfTheForgottenGods.Visuals
         private Animator _animator;
         private Transform[] _tips;
         private Quaternion[] _lastOffsets;
+        private Quaternion[] _tipApplied;
         private Transform[] _spines;
         private Quaternion[] _spineBefore;
         private Quaternion[] _spineApplied;
@@ -47,6 +48,7 @@ namespace WingsOfTheForgottenGods.Visuals
                         || value.name.StartsWith("bone_left", System.StringComparison.OrdinalIgnoreCase)))
                 .ToArray();
             _lastOffsets = new Quaternion[_tips.Length];
+            _tipApplied = new Quaternion[_tips.Length];
             _contacts = new float[_tips.Length];
             for (var index = 0; index < _lastOffsets.Length; index++)
             {
@@ -83,10 +85,13 @@ namespace WingsOfTheForgottenGods.Visuals
             }
 
             // Removes the previous frame's offset first, so offsets never pile up when the
-            // animator does not rewrite these bones.
+            // animator does not rewrite these bones; a pose the animator rewrote is kept.
             for (var index = 0; index < _tips.Length; index++)
             {
-                _tips[index].localRotation *= Quaternion.Inverse(_lastOffsets[index]);
+                if (Quaternion.Angle(_tips[index].localRotation, _tipApplied[index]) < 0.05f)
+                {
+                    _tips[index].localRotation *= Quaternion.Inverse(_lastOffsets[index]);
+                }
             }
             // Restores the spines before new flex is applied, for the same reason.
             RestoreStructuralFlex();
@@ -121,6 +126,7 @@ namespace WingsOfTheForgottenGods.Visuals
                     (flap + contact * 0.5f) * feather * side);
                 _tips[index].localRotation *= offset;
                 _lastOffsets[index] = offset;
+                _tipApplied[index] = _tips[index].localRotation;
             }
         }
 

@@ -53,7 +53,7 @@ namespace WingsOfTheForgottenGods.Abilities.Hraesvelgr
             }
 
             // Only horizontal speed is changed. When the player is nearly still, the facing
-            // direction is used instead.
+            // direction gives the heading; the speed is still the player's own.
             Vector3 horizontal = Vector3.ProjectOnPlane(velocity, Vector3.up);
             if (horizontal.sqrMagnitude < 0.01f)
             {
@@ -71,7 +71,7 @@ namespace WingsOfTheForgottenGods.Abilities.Hraesvelgr
                 return;
             }
 
-            float current = horizontal.magnitude;
+            float current = Vector3.ProjectOnPlane(velocity, Vector3.up).magnitude;
             float ceiling = MaximumSpeed(definition, player, horizontal, baseMaximum);
             // Speed increases by at most 4.5 * factor * dt per frame, up to the tailwind-raised
             // ceiling. A player already above the ceiling keeps their speed.

@@ -258,6 +258,7 @@ namespace WingsOfTheForgottenGods.Abilities.Nidhogg
         private float _nextDamageAt;
         private int _quality = 1;
         private NidhoggBindVfx _tendrilVfx;
+        private readonly List<Material> _recoloredMaterials = new List<Material>();
 
         public override void Setup(Character character)
         {
@@ -335,6 +336,9 @@ namespace WingsOfTheForgottenGods.Abilities.Nidhogg
                 _tendrilVfx.StopNow();
             }
             _tendrilVfx = null;
+            // The per-renderer copies made by the recolour are freed with the roots.
+            foreach (Material material in _recoloredMaterials) Destroy(material);
+            _recoloredMaterials.Clear();
             base.Stop();
         }
 
@@ -415,6 +419,7 @@ namespace WingsOfTheForgottenGods.Abilities.Nidhogg
                             continue;
                         }
 
+                        _recoloredMaterials.Add(material);
                         if (material.HasProperty("_Color")) material.SetColor("_Color", baseColor);
                         if (material.HasProperty("_BaseColor")) material.SetColor("_BaseColor", baseColor);
                         if (material.HasProperty("_EmissionColor"))
