@@ -95,11 +95,10 @@ namespace WingsOfTheForgottenGods.Flight
             _bank = Mathf.MoveTowards(_bank, targetBank, Mathf.Max(0f, WingConfig.FlightBankResponse.Value) * dt);
 
             var maximumBank = Mathf.Max(1f, Mathf.Abs(WingConfig.FlightBankDegrees.Value));
-            var turnSpeedPenalty = Mathf.InverseLerp(minimumSpeed, cruiseSpeed, _airspeed);
             // Bank turns the player's yaw; at minimum speed the turn rate drops to 35 percent and
             // reaches full rate at cruise.
             var turn = -(_bank / maximumBank) * Mathf.Max(0f, WingConfig.FlightBankTurnSpeed.Value)
-                * Mathf.Lerp(0.35f, 1f, turnSpeedPenalty) * dt;
+                * Mathf.Lerp(0.35f, 1f, cruiseRatio) * dt;
             if (Mathf.Abs(turn) > 0.0001f)
                 player.transform.rotation = Quaternion.AngleAxis(turn, Vector3.up) * player.transform.rotation;
 
@@ -126,7 +125,7 @@ namespace WingsOfTheForgottenGods.Flight
                 drag += Mathf.Max(0f, WingConfig.FlightCoastDeceleration.Value);
             var entryWindowIsOpen = _entryBoostRemaining > 0f;
             // During the entry window stroke thrust is not reduced by the cruise ratio.
-            var stroteAcceleration = (boostHeld || entryWindowIsOpen)
+            var strokeAcceleration = (boostHeld || entryWindowIsOpen)
                 ? Mathf.Clamp01(stroke) * Mathf.Max(0f, WingConfig.FlightStrokeForwardAcceleration.Value)
                   * (entryWindowIsOpen ? 1f : accelerationRatio)
                 : 0f;
@@ -140,7 +139,7 @@ namespace WingsOfTheForgottenGods.Flight
                 _pitch,
                 gravity,
                 constantAcceleration,
-                stroteAcceleration,
+                strokeAcceleration,
                 drag,
                 WingConfig.FlightClimbEnergyCost.Value,
                 dt,

@@ -203,7 +203,7 @@ namespace WingsOfTheForgottenGods.Flight
                         _stamina.Tick(player, WingFlightState.Takeoff, 0f, false);
                         startedNewJump = true;
                     }
-                    bool enteredPoweredFlightThisPacket = false;
+                    bool enteredPoweredFlightThisFrame = false;
                     if (startedNewJump)
                     {
                         _poweredFlightEngaged = false;
@@ -216,7 +216,7 @@ namespace WingsOfTheForgottenGods.Flight
                     {
                         // True only on the first frame powered flight engages, so the entry stroke
                         // fires once and not every frame.
-                        enteredPoweredFlightThisPacket = !_poweredFlightEngaged;
+                        enteredPoweredFlightThisFrame = !_poweredFlightEngaged;
                         _poweredFlightEngaged = true;
                     }
                     else
@@ -230,7 +230,7 @@ namespace WingsOfTheForgottenGods.Flight
                         if (runHeld && _poweredFlightEngaged)
                         {
                             ChangeState(WingFlightState.Flight, visual);
-                            if (enteredPoweredFlightThisPacket) BeginPoweredFlight(player, visual, boostHeld);
+                            if (enteredPoweredFlightThisFrame) BeginPoweredFlight(player, visual, boostHeld);
                         }
                         else if (holdLaunch && _stamina.CanSustain(player, WingFlightState.Climb)) ChangeState(WingFlightState.Climb, visual);
                         else ChangeState(WingFlightState.Glide, visual);
@@ -386,7 +386,7 @@ namespace WingsOfTheForgottenGods.Flight
             float target = _waterLaunch ? WingConfig.WaterLaunchImpulseVelocity.Value : WingConfig.TakeoffImpulseVelocity.Value;
             target = HraesvelgrWindFlight.TakeoffVelocity(_definition, target);
             QueueWingImpulse(target);
-            WingsOfTheForgottenGods.Core.ModLog.Info("Wing power frame " + kind + "#" + authoredFrame.ToString() + " targetY=" + target.ToString("0.00"));
+            ModLog.Info("Wing power frame " + kind + "#" + authoredFrame.ToString() + " targetY=" + target.ToString("0.00"));
         }
 
         internal void Reset(WingVisualController visual)
@@ -495,7 +495,7 @@ namespace WingsOfTheForgottenGods.Flight
                 }
                 _takeoffImpulseConsumed = false;
             }
-            Core.ModLog.Info("Flight state " + previous + " -> " + next);
+            ModLog.Info("Flight state " + previous + " -> " + next);
             visual?.SetState(previous, next, _waterLaunch);
         }
 

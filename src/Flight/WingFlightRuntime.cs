@@ -239,19 +239,19 @@ namespace WingsOfTheForgottenGods.Flight
             RunHeld = ZInput.GetButton("Run") || ZInput.GetButton("JoyRun");
             SecondaryAttackHeld = ZInput.GetButton("SecondaryAttack") || ZInput.GetButton("JoySecondaryAttack");
             MoveDirection = player.GetMoveDir();
-            float turning = 0f, speed = 0f;
+            float turning = 0f, forwardInput = 0f;
             if (ZInput.GetButton("Left")) turning -= 1f;
             if (ZInput.GetButton("Right")) turning += 1f;
-            if (ZInput.GetButton("Forward")) speed += 1f;
-            if (ZInput.GetButton("Backward")) speed -= 1f;
+            if (ZInput.GetButton("Forward")) forwardInput += 1f;
+            if (ZInput.GetButton("Backward")) forwardInput -= 1f;
             turning += ZInput.GetJoyLeftStickX();
-            // The stick's Y axis is subtracted, so pushing the stick forward adds to speed.
-            speed -= ZInput.GetJoyLeftStickY();
+            // The stick's Y axis is subtracted, so pushing the stick forward adds to forwardInput.
+            forwardInput -= ZInput.GetJoyLeftStickY();
             // Only turning is passed on as an axis. Forward and back are turned into boost and
             // dive with a 0.1 deadzone.
             AircraftAxes = new UnityEngine.Vector2(UnityEngine.Mathf.Clamp(turning, -1f, 1f), 0f);
-            BoostHeld = speed > 0.1f;
-            DiveHeld = speed < -0.1f;
+            BoostHeld = forwardInput > 0.1f;
+            DiveHeld = forwardInput < -0.1f;
         }
         internal static void Clear(Player player)
         {
