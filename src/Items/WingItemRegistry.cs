@@ -54,25 +54,25 @@ namespace WingsOfTheForgottenGods.Items
             // name started with attach.
             RemoveVanillaCapeAttachments(prefab);
             ConfigureWorldDropVisual(prefab, definition);
-            var itemData = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
-            itemData.m_name = definition.DisplayNameToken;
-            itemData.m_description = definition.DescriptionToken;
+            var sharedData = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
+            sharedData.m_name = definition.DisplayNameToken;
+            sharedData.m_description = definition.DescriptionToken;
             // Forced to Shoulder with no attach override so equipping uses the cape slot without
             // attaching the vanilla cape mesh.
-            itemData.m_itemType = ItemDrop.ItemData.ItemType.Shoulder;
-            itemData.m_attachOverride = ItemDrop.ItemData.ItemType.None;
-            itemData.m_weight = definition.Weight;
-            itemData.m_armor = definition.BaseArmor;
-            itemData.m_armorPerLevel = definition.ArmorPerLevel;
-            itemData.m_maxQuality = definition.MaxQuality;
-            itemData.m_useDurability = true;
-            itemData.m_maxDurability = definition.BaseDurability;
-            itemData.m_durabilityPerLevel = definition.DurabilityPerLevel;
+            sharedData.m_itemType = ItemDrop.ItemData.ItemType.Shoulder;
+            sharedData.m_attachOverride = ItemDrop.ItemData.ItemType.None;
+            sharedData.m_weight = definition.Weight;
+            sharedData.m_armor = definition.BaseArmor;
+            sharedData.m_armorPerLevel = definition.ArmorPerLevel;
+            sharedData.m_maxQuality = definition.MaxQuality;
+            sharedData.m_useDurability = true;
+            sharedData.m_maxDurability = definition.BaseDurability;
+            sharedData.m_durabilityPerLevel = definition.DurabilityPerLevel;
             // Broken wings stay in the inventory and can be repaired instead of being destroyed.
-            itemData.m_destroyBroken = false;
-            itemData.m_canBeReparied = true;
-            itemData.m_equipStatusEffect = status;
-            if (icon != null) itemData.m_icons = new[] { icon };
+            sharedData.m_destroyBroken = false;
+            sharedData.m_canBeReparied = true;
+            sharedData.m_equipStatusEffect = status;
+            if (icon != null) sharedData.m_icons = new[] { icon };
 
             // Fails loudly so a rejected item stops registration rather than leaving a status
             // effect with no item.

@@ -18,8 +18,8 @@ namespace WingsOfTheForgottenGods.Items
                     return Fill("$wfg_tooltip_hraesvelgr", reduction,
                         Abilities.WingAbilityProgression.HraesvelgrRadius(safeQuality).ToString("0.0", CultureInfo.InvariantCulture), enemyTier);
                 case WingAbilityKind.Tyr:
-                    var bonus = (int)System.Math.Round(Abilities.WingAbilityProgression.TyrDamageMultiplier(safeQuality) * 100f);
-                    return Fill("$wfg_tooltip_tyr", Abilities.WingAbilityProgression.TyrKnifeCount(safeQuality), bonus);
+                    var bladePowerPercent = (int)System.Math.Round(Abilities.WingAbilityProgression.TyrDamageMultiplier(safeQuality) * 100f);
+                    return Fill("$wfg_tooltip_tyr", Abilities.WingAbilityProgression.TyrKnifeCount(safeQuality), bladePowerPercent);
                 case WingAbilityKind.Nidhogg:
                     // Shown as extra healing over the base, e.g. multiplier 1.25 gives 25.
                     var healing = (int)System.Math.Round((Abilities.WingAbilityProgression.NidhoggHealingMultiplier(safeQuality) - 1f) * 100f);
