@@ -138,7 +138,7 @@ namespace WingsOfTheForgottenGods.Visuals
             CollectLeafPaths(root, working, leaves);
             // Longest paths first, so the cap of 10 keeps the longest bone chains.
             leaves.Sort((left, right) => PathLength(right).CompareTo(PathLength(left)));
-            for (int index = Mathf.Min(10, leaves.Count), i = 0; i < index; i++)
+            for (int pathCount = Mathf.Min(10, leaves.Count), i = 0; i < pathCount; i++)
             {
                 // Widths cycle by i % 3 through 0.025, 0.031 and 0.037.
                 LineRenderer vein = NidhoggVfx.CreateLine(transform, "Nidhogg vein " + i, _material, 0.025f + (i % 3) * 0.006f);
@@ -199,10 +199,10 @@ namespace WingsOfTheForgottenGods.Visuals
             }
             path.Vein.positionCount = count;
             path.Vein.SetPositions(path.Positions);
-            Color left = new Color(0.68f, 0.006f, 0.012f, 0.94f * alpha);
-            Color right = new Color(0.025f, 0f, 0.002f, 0.84f * alpha);
-            path.Vein.startColor = left;
-            path.Vein.endColor = right;
+            Color veinStart = new Color(0.68f, 0.006f, 0.012f, 0.94f * alpha);
+            Color veinEnd = new Color(0.025f, 0f, 0.002f, 0.84f * alpha);
+            path.Vein.startColor = veinStart;
+            path.Vein.endColor = veinEnd;
 
             // Subtracting phase % 0.31 staggers where each clot starts along its vein.
             float apexTravel = Mathf.Clamp01(growth * 1.1f - path.Phase % 0.31f);

@@ -72,7 +72,7 @@ namespace WingsOfTheForgottenGods.Visuals
         {
             _owner = owner;
             _wingAnimator = wingAnimator;
-            GameObject visual = owner == null ? null : ((Character)owner).GetVisual();
+            GameObject visual = owner == null ? null : owner.GetVisual();
             if (visual == null)
             {
                 return;
@@ -171,8 +171,8 @@ namespace WingsOfTheForgottenGods.Visuals
         private void LateUpdate()
         {
             RestoreLastOffsets();
-            float speed = Mathf.Max(0.05f, WingConfig.FlightPoseBlendSeconds.Value);
-            _blend = Mathf.MoveTowards(_blend, _flying ? 1f : 0f, Time.deltaTime / speed);
+            float blendSeconds = Mathf.Max(0.05f, WingConfig.FlightPoseBlendSeconds.Value);
+            _blend = Mathf.MoveTowards(_blend, _flying ? 1f : 0f, Time.deltaTime / blendSeconds);
             bool airborne = _owner != null
                 && (_state == WingFlightState.Glide || _state == WingFlightState.Climb);
             // While drawing a bow in the air, the arm and neck world rotations from the animator
@@ -192,7 +192,7 @@ namespace WingsOfTheForgottenGods.Visuals
                 neckWorld = _neck?.Bone != null ? _neck.Bone.rotation : Quaternion.identity;
             }
             bool rangedCombat = airborne && (_owner.IsDrawingBow() || _owner.InAttack());
-            _combatBlend = Mathf.MoveTowards(_combatBlend, rangedCombat ? 1f : 0f, Time.deltaTime / speed);
+            _combatBlend = Mathf.MoveTowards(_combatBlend, rangedCombat ? 1f : 0f, Time.deltaTime / blendSeconds);
             // A start time of -1 means no cast is running, and progress then reads as finished
             // (1).
             float castProgress = _nidhoggCastStartedAt < 0f ? 1f : Mathf.Clamp01((Time.time - _nidhoggCastStartedAt) / Mathf.Max(0.05f, _nidhoggCastDuration));
@@ -237,18 +237,18 @@ namespace WingsOfTheForgottenGods.Visuals
 
                 // The limbs trail behind the body, splayed slightly sideways (0.14 for the arms,
                 // 0.055 for the legs) so the left and right sides do not overlap.
-                Vector3 arms = (-flightForward - right * 0.14f).normalized;
+                Vector3 leftArms = (-flightForward - right * 0.14f).normalized;
                 Vector3 rightArms = (-flightForward + right * 0.14f).normalized;
-                PointBone(_leftUpper, _leftLower?.Bone, arms, _blend);
+                PointBone(_leftUpper, _leftLower?.Bone, leftArms, _blend);
                 PointBone(_rightUpper, _rightLower?.Bone, rightArms, _blend);
-                PointBone(_leftLower, _leftHand, arms, _blend);
+                PointBone(_leftLower, _leftHand, leftArms, _blend);
                 PointBone(_rightLower, _rightHand, rightArms, _blend);
 
-                Vector3 legs = (-flightForward - right * 0.055f).normalized;
+                Vector3 leftLegs = (-flightForward - right * 0.055f).normalized;
                 Vector3 rightLegs = (-flightForward + right * 0.055f).normalized;
-                PointBone(_leftUpperLeg, _leftLowerLeg?.Bone, legs, _blend * 0.92f);
+                PointBone(_leftUpperLeg, _leftLowerLeg?.Bone, leftLegs, _blend * 0.92f);
                 PointBone(_rightUpperLeg, _rightLowerLeg?.Bone, rightLegs, _blend * 0.92f);
-                PointBone(_leftLowerLeg, _leftFoot, legs, _blend * 0.96f);
+                PointBone(_leftLowerLeg, _leftFoot, leftLegs, _blend * 0.96f);
                 PointBone(_rightLowerLeg, _rightFoot, rightLegs, _blend * 0.96f);
             }
 
@@ -401,16 +401,16 @@ namespace WingsOfTheForgottenGods.Visuals
         {
             // The hold ends earlier in the air (about 0.513) than on the ground (about 0.592). In
             // both cases the ramp-up ends at about 0.382.
-            float holdStart = _tyrAirborne ? 0.5131579f : 0.59210527f;
-            if (progress < 0.38157895f)
+            float holdEnd = _tyrAirborne ? 0.5131579f : 0.59210527f;
+            if (progress < WingVisualController.BladeAttackHoldNormalizedTime)
             {
-                return Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0f, 0.38157895f, progress));
+                return Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0f, WingVisualController.BladeAttackHoldNormalizedTime, progress));
             }
-            if (progress <= holdStart)
+            if (progress <= holdEnd)
             {
                 return 1f;
             }
-            return 1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(holdStart, 1f, progress));
+            return 1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(holdEnd, 1f, progress));
         }
 
         /// <summary>
@@ -419,8 +419,8 @@ namespace WingsOfTheForgottenGods.Visuals
         /// </summary>
         private void ApplyTyrAttackPose(float blend, float progress)
         {
-            float holdStart = _tyrAirborne ? 0.5131579f : 0.59210527f;
-            float motion = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.38157895f, holdStart, progress));
+            float holdEnd = _tyrAirborne ? 0.5131579f : 0.59210527f;
+            float motion = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(WingVisualController.BladeAttackHoldNormalizedTime, holdEnd, progress));
             Vector3 up = _owner.transform.up;
             // The aim is flattened onto the horizontal plane. If it is nearly vertical, it has no
             // usable horizontal part, so facing is used.
@@ -431,10 +431,10 @@ namespace WingsOfTheForgottenGods.Visuals
             }
             aim.Normalize();
             Vector3 side = Vector3.Cross(up, aim).normalized;
-            float active = _tyrLeftWing ? 1f : -1f;
+            float twistSign = _tyrLeftWing ? 1f : -1f;
             Quaternion neckRotation = _neck?.Bone != null ? _neck.Bone.rotation : Quaternion.identity;
-            _spine?.Apply(Quaternion.AngleAxis(active * 30f * blend, up));
-            _chest?.Apply(Quaternion.AngleAxis(active * 38f * blend, up));
+            _spine?.Apply(Quaternion.AngleAxis(twistSign * 30f * blend, up));
+            _chest?.Apply(Quaternion.AngleAxis(twistSign * 38f * blend, up));
             if (_neck?.Bone != null)
             {
                 // Turns the neck most of the way back to its pre-twist rotation, so the head stays

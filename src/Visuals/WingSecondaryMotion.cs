@@ -171,7 +171,7 @@ namespace WingsOfTheForgottenGods.Visuals
             var phase = normalizedFlap
                 ? Mathf.Repeat(state.normalizedTime, 1f) * Mathf.PI * 2f
                 : (float)Network.WingNetworkState.NetworkTimeSeconds() * (hash == FlightLoopHash ? 2.4f : 1.65f);
-            var along = Mathf.Clamp(_smoothed.x, -1f, 1f);
+            var airflowPitch = Mathf.Clamp(_smoothed.x, -1f, 1f);
             var amount = featherDegrees * 0.34f * stateScale;
             for (var index = 0; index < _spines.Length; index++)
             {
@@ -183,7 +183,7 @@ namespace WingsOfTheForgottenGods.Visuals
 
                 // The phase is delayed toward the tip to make a travelling wave, and the result is
                 // mirrored by side.
-                var angle = (Mathf.Sin(phase - _spineAlong[index] * (normalizedFlap ? 0.85f : 0.42f)) * 0.72f + along * 0.28f)
+                var angle = (Mathf.Sin(phase - _spineAlong[index] * (normalizedFlap ? 0.85f : 0.42f)) * 0.72f + airflowPitch * 0.28f)
                     * amount * _spineSide[index];
                 _spineBefore[index] = spine.localRotation;
                 // Rotates in world space about this object's forward axis, so both wings bend in

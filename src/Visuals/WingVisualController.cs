@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using WingsOfTheForgottenGods.Abilities.Nidhogg;
 using WingsOfTheForgottenGods.Assets;
 using WingsOfTheForgottenGods.Core;
 using WingsOfTheForgottenGods.Flight;
@@ -30,7 +31,7 @@ namespace WingsOfTheForgottenGods.Visuals
         private const string GlideAttackLeft = "Wing_Glide_Attack_L";
         internal const float BladeAttackDuration = 1.2833333f;
         internal const float BladeAttackReleaseDuration = 0.8f;
-        private const float BladeAttackHoldNormalizedTime = 0.38157895f;
+        internal const float BladeAttackHoldNormalizedTime = 0.38157895f;
         private const float NidhoggCastStartTime = 0.81666666f;
         internal const float NidhoggAnimationHoldAt = 0.78f;
         internal const float NidhoggAnimationResumeAt = 1.3f;
@@ -418,7 +419,7 @@ namespace WingsOfTheForgottenGods.Visuals
             // Looping states wrap elapsed into one clip length so a late joiner lands at the same
             // phase. One-shot states clamp just short of the end so the crossfade never starts at
             // or past the final frame.
-            float normalizedTime = IsLoopingState(state)
+            float timeOffset = IsLoopingState(state)
                 ? length > 0.001f ? Mathf.Repeat(elapsed, length) : 0f
                 : Mathf.Clamp(elapsed, 0f, Mathf.Max(0f, length - 0.001f));
             if (animation == WingNetworkState.VisualAnimation.NidhoggCast)
@@ -426,23 +427,23 @@ namespace WingsOfTheForgottenGods.Visuals
                 // The cast clip starts part way into the flap clip and plays slowed and held, so a
                 // remote elapsed time is mapped through the same curve before clamping to the clip
                 // end.
-                normalizedTime = Mathf.Clamp(NidhoggCastStartTime + NidhoggAnimationElapsed(elapsed), 0f, Mathf.Max(0f, length - 0.001f));
+                timeOffset = Mathf.Clamp(NidhoggCastStartTime + NidhoggAnimationElapsed(elapsed), 0f, Mathf.Max(0f, length - 0.001f));
             }
-            _animator.CrossFadeInFixedTime(state, 0.05f, 0, normalizedTime);
+            _animator.CrossFadeInFixedTime(state, 0.05f, 0, timeOffset);
             if (_bladeAttackActive)
             {
                 bool leftWing = animation == WingNetworkState.VisualAnimation.GroundAttackLeft || animation == WingNetworkState.VisualAnimation.GlideAttackLeft;
                 bool airborne = animation == WingNetworkState.VisualAnimation.GlideAttackRight || animation == WingNetworkState.VisualAnimation.GlideAttackLeft;
-                _playerPose?.StartTyrAttack(leftWing, airborne, normalizedTime);
+                _playerPose?.StartTyrAttack(leftWing, airborne, timeOffset);
             }
             else _playerPose?.CancelTyrAttack();
             if (animation == WingNetworkState.VisualAnimation.NidhoggCast)
             {
-                // Remote peers get no duration or impact delay over the network, so fixed values
-                // are used here; they should stay in step with what the local cast passes.
-                _nidhoggCastDriver?.Begin(_animator, 2.2f, elapsed);
-                _playerPose?.StartNidhoggCast(2.2f, elapsed);
-                NidhoggVfx.StartCast(_instance, _owner != null ? _owner.transform : null, 2.2f, 1.12f, elapsed);
+                // Remote peers get no duration or impact delay over the network, so the values the
+                // local cast passes are used here.
+                _nidhoggCastDriver?.Begin(_animator, NidhoggTentacles.CastDuration, elapsed);
+                _playerPose?.StartNidhoggCast(NidhoggTentacles.CastDuration, elapsed);
+                NidhoggVfx.StartCast(_instance, _owner != null ? _owner.transform : null, NidhoggTentacles.CastDuration, NidhoggTentacles.ImpactDelay, elapsed);
             }
             else if (state == FlightFlap) _flightFlapStartedAt = Time.time - Mathf.Min(elapsed, _flightFlapDuration);
         }
@@ -588,7 +589,7 @@ namespace WingsOfTheForgottenGods.Visuals
 
         private static Animator ResolveBodyAnimator(Player player)
         {
-            GameObject visual = (player as Character)?.GetVisual();
+            GameObject visual = player?.GetVisual();
             Animator[] animators = visual != null ? visual.GetComponentsInChildren<Animator>(true) : player.GetComponentsInChildren<Animator>(true);
             // The first humanoid animator is used; it is the only kind that can resolve chest
             // bones.
@@ -611,7 +612,7 @@ namespace WingsOfTheForgottenGods.Visuals
                 if (upper != null) return upper;
             }
 
-            GameObject visual = (player as Character)?.GetVisual();
+            GameObject visual = player?.GetVisual();
             Transform[] transforms = visual != null ? visual.GetComponentsInChildren<Transform>(true) : player.GetComponentsInChildren<Transform>(true);
             string[] names = { "UpperChest", "Chest", "Spine2", "Spine1", "Spine" };
             for (int n = 0; n < names.Length; n++)
