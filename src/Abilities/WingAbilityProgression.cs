@@ -124,8 +124,8 @@ internal static class WingAbilityProgression
     /// </summary>
     internal static float NidhoggBindDurationForMass(float effectiveMass, int quality)
     {
-        float maximum = NidhoggBindMassLimitForQuality(quality);
-        if (effectiveMass > maximum)
+        float massLimit = NidhoggBindMassLimitForQuality(quality);
+        if (effectiveMass > massLimit)
         {
             return 4f;
         }

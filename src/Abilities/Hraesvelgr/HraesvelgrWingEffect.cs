@@ -12,6 +12,7 @@ namespace WingsOfTheForgottenGods.Abilities.Hraesvelgr
     {
         private const float MaximumSpeedMultiplier = 1.15f;
         private const float MaximumTailwindBonus = 0.25f;
+        private const float CalmWindIntensity = 0.25f;
         private const float TailwindAcceleration = 4.5f;
         private const float TakeoffSpeedMultiplier = 1.2f;
         private const float ClimbSpeedMultiplier = 1.15f;
@@ -105,7 +106,7 @@ namespace WingsOfTheForgottenGods.Abilities.Hraesvelgr
             float alignment = Mathf.Clamp01(Vector3.Dot(horizontal.normalized, wind.normalized));
             float alignedEnough = Mathf.InverseLerp(0.15f, 1f, alignment);
             // Even a calm wind gives 0.25 of full strength when the player is aligned with it.
-            float intensity = Mathf.Lerp(MaximumTailwindBonus, 1f, Mathf.Clamp01(EnvMan.instance.GetWindIntensity()));
+            float intensity = Mathf.Lerp(CalmWindIntensity, 1f, Mathf.Clamp01(EnvMan.instance.GetWindIntensity()));
             return alignedEnough * intensity;
         }
 

@@ -48,7 +48,7 @@ namespace WingsOfTheForgottenGods.Abilities.Nidhogg
             }
 
             SE_NidhoggBound status = ScriptableObject.CreateInstance<SE_NidhoggBound>();
-            status.name = "SE_Wings_Nidhogg_Bound";
+            status.name = SE_NidhoggBound.EffectName;
             status.m_name = "$se_nidhogg_bound";
             status.m_tooltip = "$se_nidhogg_bound_desc";
             // The bind is hidden from the HUD, and its TTL is replaced per target in

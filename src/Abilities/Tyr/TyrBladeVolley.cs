@@ -191,10 +191,10 @@ namespace WingsOfTheForgottenGods.Abilities.Tyr
 
             aim.Normalize();
             reference.Normalize();
-            Vector3 player4Right = Vector3.Cross(up, reference).normalized;
+            Vector3 referenceRight = Vector3.Cross(up, reference).normalized;
             // The aim must lean more than about 4.6 degrees left of the reference before the left
             // wing is chosen; straight ahead stays on the right.
-            return Vector3.Dot(aim, player4Right) < -0.08f;
+            return Vector3.Dot(aim, referenceRight) < -0.08f;
         }
 
         internal static bool TryActivate(Player player, WingDefinition definition, ItemDrop.ItemData wingItem,
@@ -224,7 +224,7 @@ namespace WingsOfTheForgottenGods.Abilities.Tyr
             bool airborne = !player.IsOnGround() && !player.IsSwimming() && !player.InLiquid();
 
             // Checked before stamina is spent so a refused animation lock costs nothing.
-            if (!machine.BeginAbilityAttack(player, visual, 1.2833333f))
+            if (!machine.BeginAbilityAttack(player, visual, WingVisualController.BladeAttackDuration))
             {
                 return false;
             }
@@ -283,7 +283,7 @@ namespace WingsOfTheForgottenGods.Abilities.Tyr
             // animation.
             if (wasHeld && (releasable || pending.HoldPoseReached))
             {
-                machine.KeepAbilityLocked(0.8f);
+                machine.KeepAbilityLocked(WingVisualController.BladeAttackReleaseDuration);
             }
 
             // Fires either after the animation release event has arrived or 1.5 seconds after the
