@@ -10,7 +10,7 @@ namespace WingsOfTheForgottenGods.Commands;
 /// Console command for spawning or equipping a wing, unlocking recipes, toggling cooldowns and
 /// printing status.
 /// </summary>
-internal sealed class WingsCommand : global::Jotunn.Entities.ConsoleCommand
+internal sealed class WingsCommand : Jotunn.Entities.ConsoleCommand
 {
     public override string Name => "wfg.wings";
     public override string Help => "wfg.wings <spawn|equip> <hraesvelgr|tyr|nidhogg> | unlock | cooldown <on|off> | status";
@@ -32,14 +32,14 @@ internal sealed class WingsCommand : global::Jotunn.Entities.ConsoleCommand
         };
     }
 
-    public override void Run(string[] args, global::Terminal context)
+    public override void Run(string[] args, Terminal context)
     {
         // With no arguments the command falls through to spawning the default wing, so a bare
         // "wfg.wings" spawns hraesvelgr.
         string action = args.Length > 0 ? args[0].ToLowerInvariant() : "spawn";
         if (action == "status")
         {
-            Player player = global::Player.m_localPlayer;
+            Player player = Player.m_localPlayer;
             context?.AddString(player != null ? "wfg.wings: " + WingFlightRuntime.Describe(player) : "wfg.wings: нет локального игрока");
             return;
         }

@@ -388,16 +388,14 @@ namespace WingsOfTheForgottenGods.Localization
         {
             // One CustomLocalization instance from Jotunn receives every language, so all
             // translations for this mod are registered into the same object.
-            CustomLocalization t = LocalizationManager.Instance.GetLocalization();
-            foreach (KeyValuePair<string, string[]> y in Translations)
+            CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
+            foreach (KeyValuePair<string, string[]> entry in Translations)
             {
-                // al is only a second reference to the same localization object as t, not a copy.
-                CustomLocalization al = t;
-                string z = y.Key;
-                // AddTranslation takes the language by ref, so the key is copied into the local z
-                // first; the foreach variable and the dictionary key cannot be passed by ref. Each
-                // language gets its own freshly built dictionary from For.
-                al.AddTranslation(ref z, For(y.Key));
+                string language = entry.Key;
+                // AddTranslation takes the language by ref, so the key is copied into the local
+                // language first; the foreach variable and the dictionary key cannot be passed by
+                // ref. Each language gets its own freshly built dictionary from For.
+                localization.AddTranslation(ref language, For(entry.Key));
             }
         }
 
@@ -410,56 +408,56 @@ namespace WingsOfTheForgottenGods.Localization
         {
             // The throw is only reachable from outside callers. Register only iterates keys
             // already in Translations, so its own calls always find a table.
-            if (!Translations.TryGetValue(language, out string[] t))
+            if (!Translations.TryGetValue(language, out string[] table))
             {
                 throw new KeyNotFoundException("Unsupported wing localization language: " + language);
             }
 
-            // x is indexed up to 10 below, so WingIdentityLocalization.For must return at least
-            // eleven strings for every language listed in Translations. A shorter array throws
+            // identity is indexed up to 10 below, so WingIdentityLocalization.For must return at
+            // least eleven strings for every language listed in Translations. A shorter array throws
             // IndexOutOfRangeException while the dictionary is being built.
-            string[] x = WingIdentityLocalization.For(language);
+            string[] identity = WingIdentityLocalization.For(language);
 
-            // The nidhogg keys read slots 4 to 7 of x and the tyr keys slots 0 to 3 of x. The
-            // hraesvelgr keys read slots 0 to 3 of this file's own table t, the crimson_tar keys
-            // its slots 4 to 7.
-            Dictionary<string, string> y = new Dictionary<string, string>
+            // The nidhogg keys read slots 4 to 7 of identity and the tyr keys slots 0 to 3 of
+            // identity. The hraesvelgr keys read slots 0 to 3 of this file's own table, the
+            // crimson_tar keys its slots 4 to 7.
+            Dictionary<string, string> result = new Dictionary<string, string>
             {
-                ["item_hraesvelgr_wings"] = t[0],
-                ["item_hraesvelgr_wings_desc"] = t[1],
+                ["item_hraesvelgr_wings"] = table[0],
+                ["item_hraesvelgr_wings_desc"] = table[1],
 
-                ["se_hraesvelgr_wings"] = t[2],
-                ["se_hraesvelgr_wings_desc"] = Lines(t[3]),
+                ["se_hraesvelgr_wings"] = table[2],
+                ["se_hraesvelgr_wings_desc"] = Lines(table[3]),
 
-                ["item_nidhogg_wings"] = x[4],
-                ["item_nidhogg_wings_desc"] = x[5],
+                ["item_nidhogg_wings"] = identity[4],
+                ["item_nidhogg_wings_desc"] = identity[5],
 
-                ["se_nidhogg_wings"] = x[6],
-                ["se_nidhogg_wings_desc"] = Lines(x[7]),
+                ["se_nidhogg_wings"] = identity[6],
+                ["se_nidhogg_wings_desc"] = Lines(identity[7]),
 
                 ["se_nidhogg_bound"] = WingTooltipLocalization.NidhoggAbilityName(language),
-                ["se_nidhogg_bound_desc"] = x[8],
-                ["msg_nidhogg_requires_ground"] = x[9],
-                ["msg_nidhogg_requires_health"] = x[10],
-                ["item_crimson_tar_wings"] = t[4],
-                ["item_crimson_tar_wings_desc"] = t[5],
+                ["se_nidhogg_bound_desc"] = identity[8],
+                ["msg_nidhogg_requires_ground"] = identity[9],
+                ["msg_nidhogg_requires_health"] = identity[10],
+                ["item_crimson_tar_wings"] = table[4],
+                ["item_crimson_tar_wings_desc"] = table[5],
 
-                ["se_crimson_tar_wings"] = t[6],
-                ["se_crimson_tar_wings_desc"] = Lines(t[7]),
+                ["se_crimson_tar_wings"] = table[6],
+                ["se_crimson_tar_wings_desc"] = Lines(table[7]),
 
-                ["item_tyr_wings"] = x[0],
-                ["item_tyr_wings_desc"] = x[1],
+                ["item_tyr_wings"] = identity[0],
+                ["item_tyr_wings_desc"] = identity[1],
 
-                ["se_tyr_wings"] = x[2],
-                ["se_tyr_wings_desc"] = Lines(x[3])
+                ["se_tyr_wings"] = identity[2],
+                ["se_tyr_wings_desc"] = Lines(identity[3])
             };
 
-            // The tooltip strings are merged into y only after every identity and lore key has
-            // been set. This lets that step see, and build on, the complete per-language
+            // The tooltip strings are merged into result only after every identity and lore key
+            // has been set. This lets that step see, and build on, the complete per-language
             // dictionary before it is returned and registered.
-            WingTooltipLocalization.Add(y, language);
+            WingTooltipLocalization.Add(result, language);
 
-            return y;
+            return result;
         }
 
         /// <summary>

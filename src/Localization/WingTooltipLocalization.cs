@@ -17,20 +17,20 @@ namespace WingsOfTheForgottenGods.Localization
         /// </summary>
         internal static void Add(Dictionary<string, string> target, string language)
         {
-            string[] t = For(language);
-            target["wfg_tooltip_hraesvelgr"] = t[0];
-            target["wfg_tooltip_tyr"] = t[1];
-            target["wfg_tooltip_nidhogg"] = t[2];
+            string[] tooltips = For(language);
+            target["wfg_tooltip_hraesvelgr"] = tooltips[0];
+            target["wfg_tooltip_tyr"] = tooltips[1];
+            target["wfg_tooltip_nidhogg"] = tooltips[2];
             // Tiers 1 to 4 come from indices 3 to 6, lightest to heaviest. Reordering the tier
             // strings in a case changes which tier each key shows.
-            target["wfg_enemy_tier_1"] = t[3];
-            target["wfg_enemy_tier_2"] = t[4];
-            target["wfg_enemy_tier_3"] = t[5];
-            target["wfg_enemy_tier_4"] = t[6];
+            target["wfg_enemy_tier_1"] = tooltips[3];
+            target["wfg_enemy_tier_2"] = tooltips[4];
+            target["wfg_enemy_tier_3"] = tooltips[5];
+            target["wfg_enemy_tier_4"] = tooltips[6];
             // Index 7 repeats the orange ability heading inside the Nidhogg tooltip at index 2.
             // They are separate strings, so renaming the ability means editing both in every
             // language.
-            target["wfg_nidhogg_ability"] = t[7];
+            target["wfg_nidhogg_ability"] = tooltips[7];
         }
 
         /// <summary>
